@@ -1,0 +1,18 @@
+using Percorsi.ViewModels;
+using Percorsi.Views;
+using Xamarin.Forms;
+
+namespace Percorsi
+{
+    public class MappaPage:ContentPage
+    {
+        /// <summary>
+        /// No Content is set here, so the page renders empty.
+        /// </summary>
+        public MappaPage ()
+        {
+
+        }
+
+    }
+}
