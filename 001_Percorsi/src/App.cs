@@ -1,5 +1,6 @@
 using Percorsi.Helpers;
 using Percorsi.Models;
+using UserPathStateMachineEnum = Percorsi.Models.Common.UserPathStateMachineEnum;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Percorsi.Models;
+using UserPathStateMachineEnum = Percorsi.Models.Common.UserPathStateMachineEnum;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -126,6 +126,17 @@ namespace Percorsi
         }
 
         /// <summary>
+        /// Renews the current token and returns the new one, already saved in Settings, or null
+        /// when the server refuses the renewal.
+        /// </summary>
+        public async Task<ServiceToken> TokenRefresh()
+        {
+            if (await RefreshToken(Settings.ServiceToken.Token))
+                return Settings.ServiceToken;
+            return null;
+        }
+
+        /// <summary>
         /// Same flow as PercorsiGet with one retry after a renewal, but any exception here gives
         /// null instead of being thrown.
         /// </summary>

@@ -36,7 +36,7 @@ namespace Percorsi
             //Cancella la foto precedente
             //Salva l'immagine in formato stream
             WebClient webClient = new WebClient();
-            string ftp = "ftp://ftp.trailsapp.example/www.trailsapp.example/app/";
+            string ftp = Constants.FtpUrl;
             string path1 = ftp + foto.FileName;
             webClient.Credentials = new NetworkCredential("<ftp-user>", "<ftp-password>");
             try

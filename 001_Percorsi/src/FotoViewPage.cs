@@ -24,7 +24,7 @@ namespace Percorsi
             if (Device.RuntimePlatform == Device.Android)
             {
                 // On Android the navigation bar is hidden, so the Title is not shown there.
-                NavigationPage.SetHasNavigationBar(this, false);
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             }
 
             var image = new ZoomableImage

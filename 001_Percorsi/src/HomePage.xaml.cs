@@ -1,4 +1,3 @@
-using FFImageLoading;
 using Plugin.Settings;
 using System;
 using Xamarin.Forms;

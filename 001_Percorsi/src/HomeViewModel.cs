@@ -5,12 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using Percorsi.Resources;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Percorsi.Models.Common;
-using Percorsi.Models.Filters;
+using UserPathStateMachineEnum = Percorsi.Models.Common.UserPathStateMachineEnum;
 using Microsoft.AppCenter.Analytics;
 
 namespace Percorsi
@@ -291,7 +290,7 @@ namespace Percorsi
 								}
 								new_paths.Add(new UserPath { Path = path, Status = path.OriginalState, IsSent = path.OriginalState == UserPathStateMachineEnum.IsSent });
 							}
-							else if (path2.Status == UserPathStateMachineEnum.NotYetStarted)
+							else if (path2.Status == UserPathStateMachineEnum.IsNew)
 							{
 								foreach (var item in path.Checkpoints)
 								{

@@ -1,5 +1,3 @@
-using Percorsi.ViewModels;
-using Percorsi.Views;
 using Xamarin.Forms;
 
 namespace Percorsi

@@ -4,7 +4,8 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Percorsi.Models;
 using Percorsi.Models.Common;
-using Percorsi.ObjectModel;
+using UserPathStateMachineEnum = Percorsi.Models.Common.UserPathStateMachineEnum;
+using PathTypeEnum = Percorsi.Models.Common.PathTypeEnum;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using Newtonsoft.Json;
@@ -563,7 +564,7 @@ namespace Percorsi
                     Name = "Bici > Percorso 1 > IsNew > 2CP",
                     IdPath = 1, MinimumCheckPointsToAllowSending = 2,
                     OriginalState = UserPathStateMachineEnum.IsNew,
-                    PathType = PathTypeEnum.Bici,
+                    PathType = PathTypeEnum.Corsa,
                     YearOfValidity = 2020,
                     AverageSlope = 35,
                     MaximumSlope = 21,
@@ -584,7 +585,7 @@ namespace Percorsi
                     Name = "Bici > Percorso 2 > IsCompleted > 2CP",
                     IdPath = 2, MinimumCheckPointsToAllowSending = 2,
                     OriginalState = UserPathStateMachineEnum.IsCompleted,
-                    PathType = PathTypeEnum.Bici,
+                    PathType = PathTypeEnum.Corsa,
                     YearOfValidity = 2020,
                     AverageSlope = 35,
                     MaximumSlope = 21,
@@ -604,7 +605,7 @@ namespace Percorsi
                     Name = "Bici > Percorso 3 > IsSent > 2CP",
                     IdPath = 3, MinimumCheckPointsToAllowSending = 2,
                     OriginalState = UserPathStateMachineEnum.IsSent,
-                    PathType = PathTypeEnum.Bici,
+                    PathType = PathTypeEnum.Corsa,
                     YearOfValidity = 2020,
                     AverageSlope = 35,
                     MaximumSlope = 21,
@@ -625,7 +626,7 @@ namespace Percorsi
                     Name = "Bici > Percorso 4 > IsPartiallyCompleted > 2CP",
                     IdPath = 4, MinimumCheckPointsToAllowSending = 2,
                     OriginalState = UserPathStateMachineEnum.IsPartiallyCompleted,
-                    PathType = PathTypeEnum.Bici,
+                    PathType = PathTypeEnum.Corsa,
                     YearOfValidity = 2020,
                     AverageSlope = 35,
                     MaximumSlope = 21,
@@ -750,6 +751,14 @@ namespace Percorsi
         {
             return new ServiceToken
             { Token = new System.Guid().ToString(), Expires = 30, LastUpdated = System.DateTime.Now };
+        }
+
+        /// <summary>
+        /// Every route is accepted.
+        /// </summary>
+        public async Task<CommonCommunicationResult> PercorsiSend(UserPath Percorsi)
+        {
+            return new CommonCommunicationResult { IsError = false, Message = "Percorso inviato", ErrorMessage = "" };
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using Percorsi.Models;
 using System;
 using System.Collections.Generic;
+using UserPathStateMachineEnum = Percorsi.Models.Common.UserPathStateMachineEnum;
 
 namespace Percorsi
 {

@@ -61,19 +61,19 @@ namespace Percorsi
                 // by route type first, then by status.
                 switch (_uPath.Path.PathType)
                 {
-                    case PathTypeEnum.Bicicletta:
+                    case PathTypeEnum.Corsa:
 
                         switch (_uPath.Status)
                         {
-                            case Models.UserPathStateMachineEnum.IsNew:
+                            case UserPathStateMachineEnum.IsNew:
                                 return "stato_percorso_bici_nuovo.svg";
-                            case Models.UserPathStateMachineEnum.IsInProgress:
+                            case UserPathStateMachineEnum.IsInProgress:
                                 return "stato_percorso_bici_incorso.svg";
-                            case Models.UserPathStateMachineEnum.IsCompleted:
+                            case UserPathStateMachineEnum.IsCompleted:
                                 return "stato_percorso_bici_fatto.svg";
-                            case Models.UserPathStateMachineEnum.IsPartiallyCompleted:
+                            case UserPathStateMachineEnum.IsPartiallyCompleted:
                                 return "stato_percorso_bici_inviabile.svg";
-                            case Models.UserPathStateMachineEnum.IsSent:
+                            case UserPathStateMachineEnum.IsSent:
                                 return "stato_percorso_bici_archiviato.svg";
                             // A status with no icon of its own shows no image rather than failing.
                             default:
@@ -84,15 +84,15 @@ namespace Percorsi
 
                         switch (_uPath.Status)
                         {
-                            case Models.UserPathStateMachineEnum.IsNew:
+                            case UserPathStateMachineEnum.IsNew:
                                 return "stato_percorso_mtb_nuovo.svg";
-                            case Models.UserPathStateMachineEnum.IsInProgress:
+                            case UserPathStateMachineEnum.IsInProgress:
                                 return "stato_percorso_mtb_incorso.svg";
-                            case Models.UserPathStateMachineEnum.IsCompleted:
+                            case UserPathStateMachineEnum.IsCompleted:
                                 return "stato_percorso_mtb_fatto.svg";
-                            case Models.UserPathStateMachineEnum.IsPartiallyCompleted:
+                            case UserPathStateMachineEnum.IsPartiallyCompleted:
                                 return "stato_percorso_mtb_inviabile.svg";
-                            case Models.UserPathStateMachineEnum.IsSent:
+                            case UserPathStateMachineEnum.IsSent:
                                 return "stato_percorso_mtb_archiviato.svg";
                             default:
                                 return "";

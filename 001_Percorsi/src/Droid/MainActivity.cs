@@ -5,14 +5,15 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
-using Android.Widget;
 using FFImageLoading.Forms.Platform;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using Percorsi.Droid.Screens;
+using Newtonsoft.Json;
+using Percorsi.Helpers;
 using Rg.Plugins.Popup;
 using System;
+using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -50,6 +51,16 @@ namespace Percorsi.Droid
 
             LoadApplication(new App());
 
+            // The route under way is monitored by the location service, which reads it from the
+            // settings; the service works on its own copy of the route.
+            MessagingCenter.Subscribe<MessageBroadcaster, Models.Path>(this, MessageKeys.Message_StartMonitoringPath, (s, path) =>
+            {
+                Settings.MonitoredPath = JsonConvert.DeserializeObject<Models.Path>(JsonConvert.SerializeObject(path));
+                StartService(new Intent(this, typeof(PercorsiLocationService)));
+            });
+            MessagingCenter.Subscribe<MessageBroadcaster, Models.Path>(this, MessageKeys.Message_StopMonitoringPath, (s, path) => StopMonitoring());
+            MessagingCenter.Subscribe<MessageBroadcaster, List<Models.Checkpoint>>(this, MessageKeys.Message_StopMonitoringPoints, (s, checkpoints) => StopMonitoring());
+
             try
             {
                 // Asks only when background location is not yet granted, so users who already
@@ -64,6 +75,12 @@ namespace Percorsi.Droid
             catch (Exception ex)
             {
             }
+        }
+
+        void StopMonitoring()
+        {
+            Settings.MonitoredPath = null;
+            StopService(new Intent(this, typeof(PercorsiLocationService)));
         }
 
         protected override async void OnResume()

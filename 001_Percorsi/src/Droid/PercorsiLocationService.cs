@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using AndroidX.Core.App;
-using Percorsi.Droid.Screens;
 using Percorsi.Helpers;
 using Percorsi.Models;
 using System;
