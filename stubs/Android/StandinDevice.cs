@@ -66,6 +66,8 @@ namespace Android
         int Run(Assembly app, TextReader input)
         {
             _mainThread = Thread.CurrentThread;
+            // The app's personal folder, which a device gives every app.
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             SynchronizationContext.SetSynchronizationContext(_context);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => _alerts.Add(alert));
 
