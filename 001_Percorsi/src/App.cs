@@ -179,10 +179,13 @@ namespace Percorsi
                         pathDetailsPage.Children.Add(new CorsaPage(path) { Title = "Corsa", Icon = "ico_indicazioni" });
                         pathDetailsPage.Children.Add(new FotoViewPage(path.Path.Mappa) { Title = "Mappa", Icon = "ico_mappa" });
                         pathDetailsPage.Children.Add(new FotoViewPage(path.Path.ElevationMap) { Title = "Altimetria", Icon = "ico_altimetria" });
-                        // Paths that use QR codes get no checkpoints tab. Their checkpoints are
-                        // collected by scanning, not by location.
+                        // Paths that use QR codes get the QR tab instead of the checkpoints tab. Their
+                        // checkpoints are collected by scanning, not by location.
                         if (!path.IsUsingQRCode) {
                             pathDetailsPage.Children.Add(new CheckPointsPage(path) { Title = "Checkpts.", Icon = "ico_checkpoint" });
+                        }
+                        else {
+                            pathDetailsPage.Children.Add(new QRCodePage(path) { Title = "QR", Icon = "ico_qrcode" });
                         }
                         await Application.Current.MainPage.Navigation.PushAsync(pathDetailsPage);
                         break;

@@ -61,14 +61,21 @@ namespace Percorsi
                     // The last tab holds the mode-specific content; it is removed before any new
                     // one is added.
                     this.Children.RemoveAt(this.Children.Count - 1);
-                    // In QR-code mode no tab replaces it; only checkpoint mode adds the
-                    // Checkpoints tab.
+                    // Checkpoint mode adds the Checkpoints tab, QR-code mode the QR tab.
                     if (!qrMode)
                     {
                         this.Children.Add(new CheckPointsPage((this.BindingContext as PathDetailsViewModel).UserPath)
                         {
                             Title = "Checkpoints",
                             Icon = new FileImageSource() { File = "ico_beenhere" }
+                        });
+                    }
+                    else
+                    {
+                        this.Children.Add(new QRCodePage((this.BindingContext as PathDetailsViewModel).UserPath)
+                        {
+                            Title = "QR",
+                            Icon = new FileImageSource() { File = "ico_qrcode" }
                         });
                     }
                 }
