@@ -10,6 +10,10 @@ server=$!
 ftp=$!
 trap 'kill $server $ftp 2>/dev/null; wait $server $ftp 2>/dev/null' EXIT
 for port in 5080 2121; do
-  until (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 0.1; done
+  for try in $(seq 300); do
+    (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break
+    [ $try = 300 ] && { echo "start.sh: nothing listens on port $port" >&2; exit 1; }
+    sleep 0.1
+  done
 done
 dotnet examples/Start/bin/Debug/net10.0/Start.dll "$@"

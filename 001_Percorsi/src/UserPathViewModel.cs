@@ -98,7 +98,7 @@ namespace Percorsi
                                 return "";
                         }
 
-                    // Only Bicicletta and MTB have icons; any other route type gets an empty name.
+                    // Only Corsa and MTB have icons; any other route type gets an empty name.
                     default:
                         return "";
                 }

@@ -97,7 +97,10 @@ namespace Percorsi.Tests
                 return screen.ToString();
             });
             if (!read.Wait(TimeSpan.FromSeconds(90)))
+            {
+                _process.Kill(true);
                 throw new TimeoutException("the app did not answer");
+            }
             return read.Result;
         }
 
