@@ -155,7 +155,9 @@ namespace Android.Content.PM
     {
         static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
 
-        internal static XElement Manifest => XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+        static XElement _manifest;
+
+        internal static XElement Manifest => _manifest ??= XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
 
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
@@ -285,7 +287,7 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
-        public void CreateNotificationChannel(NotificationChannel channel) => StandinDevice.Current.Channels[channel.Id] = channel;
+        public void CreateNotificationChannel(NotificationChannel channel) { }
         public void Notify(int id, Notification notification) => StandinDevice.Current.Notifications[id] = notification;
     }
 }

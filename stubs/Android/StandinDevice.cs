@@ -32,7 +32,6 @@ namespace Android
         internal readonly LocationManager Locations = new LocationManager();
         internal readonly HashSet<string> Granted = new HashSet<string>();
         internal readonly ConcurrentDictionary<int, Notification> Notifications = new ConcurrentDictionary<int, Notification>();
-        internal readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
         internal readonly List<string> Opened = new List<string>();
 
         readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();

@@ -86,6 +86,14 @@ namespace Percorsi.Tests
             return Do("tap " + name);
         }
 
+        /// <summary>From a route's details: starts it in checkpoint mode, confirmed.</summary>
+        public string StartRide()
+        {
+            Do("tap Checkpts.");
+            Do("tap Inizia percorso");
+            return Do("tap Si");
+        }
+
         string ReadScreen()
         {
             var read = Task.Run(() =>

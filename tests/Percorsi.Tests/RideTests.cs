@@ -17,9 +17,7 @@ namespace Percorsi.Tests
             var app = new AppSession();
             app.SignIn();
             app.OpenRoute(route);
-            app.Do("tap Checkpts.");
-            app.Do("tap Inizia percorso");
-            app.Do("tap Si");
+            app.StartRide();
             return app;
         }
 
@@ -108,9 +106,7 @@ namespace Percorsi.Tests
 
                 app.Do("back");
                 app.Do("tap Salita al Mottarone");
-                app.Do("tap Checkpts.");
-                app.Do("tap Inizia percorso");
-                app.Do("tap Si");
+                app.StartRide();
                 app.Do("sleep");
                 app.Do("gps 45.8840 8.5330");
                 home = app.Home;

@@ -28,9 +28,7 @@ namespace Percorsi.Tests
             Assert.Equal(100, (double)app.CachedRoute(1)["Path"]["Checkpoints"][0]["Radius"]);
 
             app.OpenRoute("Giro del Lago d'Orta", receive: false);
-            app.Do("tap Checkpts.");
-            app.Do("tap Inizia percorso");
-            app.Do("tap Si");
+            app.StartRide();
             app.Do("back");
             app.Do("back");
             app.Do("tap ico_2_ricevi.svg");
