@@ -22,7 +22,7 @@ namespace Percorsi
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            MessagingCenter.Subscribe<MessageBroadcaster, UserPath>(MessageBroadcaster.Instance, MessageKeys.Message_PathChangedState, (sender, path) =>
+            MessagingCenter.Subscribe<MessageBroadcaster, UserPath>(this, MessageKeys.Message_PathChangedState, (sender, path) =>
             {
                 (BindingContext as CheckPointsViewModel).UserPath = path;
             });
@@ -38,7 +38,7 @@ namespace Percorsi
             base.OnDisappearing();
             // Each subscription added in OnAppearing is removed here, so appearing again does not
             // stack a second handler.
-            MessagingCenter.Unsubscribe<MessageBroadcaster, UserPath>(MessageBroadcaster.Instance, MessageKeys.Message_PathChangedState);
+            MessagingCenter.Unsubscribe<MessageBroadcaster, UserPath>(this, MessageKeys.Message_PathChangedState);
             MessagingCenter.Unsubscribe<MessageBroadcaster>(this, MessageKeys.Message_AppResume);
 
         }

@@ -87,9 +87,7 @@ namespace Percorsi
             });
 
 
-            // Unlike the mode message, this one is tied to the broadcaster instance, and is
-            // dropped the same way.
-            MessagingCenter.Subscribe<MessageBroadcaster, UserPath>(MessageBroadcaster.Instance, MessageKeys.Message_PathChangedState, (s, e) =>
+            MessagingCenter.Subscribe<MessageBroadcaster, UserPath>(this, MessageKeys.Message_PathChangedState, (s, e) =>
             {
                 (this.BindingContext as PathDetailsViewModel).SetTitle();
             });
@@ -104,8 +102,8 @@ namespace Percorsi
             base.OnDisappearing();
 
             MessagingCenter.Unsubscribe<MessageBroadcaster, bool>(this, MessageKeys.Message_ChangePathMode);
-            // Must match the subscribing sender, or the handler would outlive the page.
-            MessagingCenter.Unsubscribe<MessageBroadcaster, UserPath>(MessageBroadcaster.Instance, MessageKeys.Message_PathChangedState);
+            // Keyed by this page, so the other open pages keep their own handlers.
+            MessagingCenter.Unsubscribe<MessageBroadcaster, UserPath>(this, MessageKeys.Message_PathChangedState);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Percorsi
             base.OnAppearing();
             (BindingContext as PathsViewModel).Refresh();
 
-            MessagingCenter.Subscribe<MessageBroadcaster, UserPath>(MessageBroadcaster.Instance, MessageKeys.Message_PathChangedState, (s, e) => {
+            MessagingCenter.Subscribe<MessageBroadcaster, UserPath>(this, MessageKeys.Message_PathChangedState, (s, e) => {
                 (BindingContext as PathsViewModel).Refresh();
             });
         }
@@ -28,7 +28,7 @@ namespace Percorsi
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<MessageBroadcaster, UserPath>(MessageBroadcaster.Instance, MessageKeys.Message_PathChangedState);
+            MessagingCenter.Unsubscribe<MessageBroadcaster, UserPath>(this, MessageKeys.Message_PathChangedState);
         }
     }
 }

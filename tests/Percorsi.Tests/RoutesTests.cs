@@ -104,6 +104,8 @@ namespace Percorsi.Tests
             using var app = new AppSession();
             app.SignIn();
             app.OpenRoute("Valle Strona");
+            app.Do("tap Checkpts.");
+            app.Do("tap Corsa");
             app.Do("tap QR CODE");
 
             app.Do("tap Inizia percorso");
