@@ -2,7 +2,9 @@
 // sign in (POST Token), token renewal (PUT Token), the member's profile (GET User), the year's
 // routes (GET Paths) and finished rides (POST Paths). Users and routes come from data.json beside
 // it; tokens are issued and checked here (TokenLifetimeSeconds, default one hour), and the rides
-// that members send are kept and mark those routes as sent in later answers.
+// that members send are kept and mark those routes as sent in later answers. Both the tokens and the
+// rides live in the state file (StateFile, default stubs/ClubServer/state.json under the folder it
+// runs in), read at start and written when they change, so the club keeps them across restarts.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using Percorsi.Models;
@@ -16,13 +18,28 @@ var app = builder.Build();
 var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 var data = JsonSerializer.Deserialize<ClubData>(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data.json")), json);
 var lifetime = app.Configuration.GetValue("TokenLifetimeSeconds", 3600);
-var tokens = new ConcurrentDictionary<string, (Member Member, DateTime Expires)>();
-var rides = new ConcurrentDictionary<(string Username, int IdPath), Ride>();
+var statePath = app.Configuration.GetValue("StateFile", "stubs/ClubServer/state.json");
+var state = File.Exists(statePath) ? JsonSerializer.Deserialize<ClubState>(File.ReadAllText(statePath), json) : new ClubState();
+var tokens = new ConcurrentDictionary<string, (Member Member, DateTime Expires)>(
+    state.Tokens.Select(t => KeyValuePair.Create(t.Token, (data.Members.First(m => m.Username == t.Username), t.Expires))));
+var rides = new ConcurrentDictionary<(string Username, int IdPath), Ride>(
+    state.Rides.Select(r => KeyValuePair.Create((r.Username, r.Ride.Path.IdPath), r.Ride)));
+
+void Save()
+{
+    lock (statePath)
+        File.WriteAllText(statePath, JsonSerializer.Serialize(new ClubState
+        {
+            Tokens = tokens.Select(t => new IssuedToken { Token = t.Key, Username = t.Value.Member.Username, Expires = t.Value.Expires }).ToList(),
+            Rides = rides.Select(r => new RecordedRide { Username = r.Key.Username, Ride = r.Value }).ToList()
+        }, json));
+}
 
 object Issue(Member member)
 {
     var token = Guid.NewGuid().ToString("N");
     tokens[token] = (member, DateTime.UtcNow.AddSeconds(lifetime));
+    Save();
     return new { Token = token, Expires = lifetime, LastUpdated = DateTime.Now };
 }
 
@@ -65,6 +82,7 @@ app.MapPost("/api/Paths", (HttpRequest request, Ride ride) =>
     if (ride.Path == null || !data.Routes.Any(r => r.IdPath == ride.Path.IdPath))
         return Results.Ok(new CommonCommunicationResult { IsError = true, Message = "Errore invio percorsi", ErrorMessage = $"Percorso {ride.Path?.IdPath} sconosciuto" });
     rides[(member.Username, ride.Path.IdPath)] = ride;
+    Save();
     Console.WriteLine($"ride recorded: {member.Username}, route {ride.Path.IdPath}, {ride.UserCheckpoints?.Count ?? 0} checkpoints, {ride.BeginTime:s} - {ride.EndTime:s}");
     return Results.Ok(new CommonCommunicationResult { IsError = false, Message = "Percorso registrato", ErrorMessage = "" });
 });
@@ -75,6 +93,25 @@ class ClubData
 {
     public List<Member> Members { get; set; }
     public List<Route> Routes { get; set; }
+}
+
+class ClubState
+{
+    public List<IssuedToken> Tokens { get; set; } = new();
+    public List<RecordedRide> Rides { get; set; } = new();
+}
+
+class IssuedToken
+{
+    public string Token { get; set; }
+    public string Username { get; set; }
+    public DateTime Expires { get; set; }
+}
+
+class RecordedRide
+{
+    public string Username { get; set; }
+    public Ride Ride { get; set; }
 }
 
 class Member

@@ -11,7 +11,7 @@ namespace Percorsi.Tests
         const string LocationBanner = "SERVIZIO DI LOCALIZZAZIONE NON ABILITATO.";
 
         [Fact]
-        public void Start_WithoutTokenShowsNotice_WithSavedTokenOpensHomeWithCachedRoutes()
+        public void Start_WithoutTokenShowsNotice_WithSavedTokenOpensHomeWithCachedRoutesAndReceives()
         {
             string home;
             using (var app = new AppSession())
@@ -29,6 +29,10 @@ namespace Percorsi.Tests
                 Assert.Contains("Benvenuto", app.Screen);
                 Assert.Contains("Mario Rossi", app.Screen);
                 Assert.Contains("- (stato_percorso_bici_nuovo.svg) Valle Strona", app.Do("tap ic_directions_bike.svg"));
+                var cached = File.GetLastWriteTimeUtc(Path.Combine(app.Personal, "MainData", "percorsi"));
+                app.Do("back");
+                app.Do("tap ico_2_ricevi.svg");
+                Assert.True(File.GetLastWriteTimeUtc(Path.Combine(app.Personal, "MainData", "percorsi")) > cached, "the club server forgot the saved token");
             }
         }
 
@@ -128,7 +132,7 @@ namespace Percorsi.Tests
             var home = Directory.CreateTempSubdirectory("percorsi-").FullName;
             Directory.CreateDirectory(Path.Combine(home, "Documents"));
             System.Environment.SetEnvironmentVariable("HOME", home);
-            using var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", "stubs/ClubServer/bin/Debug/net10.0/ClubServer.dll --urls http://127.0.0.1:5080") { WorkingDirectory = AppSession.Root, RedirectStandardOutput = true });
+            using var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", "stubs/ClubServer/bin/Debug/net10.0/ClubServer.dll --urls http://127.0.0.1:5080") { WorkingDirectory = AppSession.Root, RedirectStandardOutput = true, Environment = { ["StateFile"] = Path.Combine(home, "club-state.json") } });
             try
             {
                 var service = new CloudServicePercorsi();

@@ -34,6 +34,7 @@ namespace Percorsi.Tests
             };
             start.Environment["HOME"] = Home;
             start.Environment["TokenLifetimeSeconds"] = tokenLifetimeSeconds.ToString();
+            start.Environment["StateFile"] = Path.Combine(Home, "club-state.json");
             _process = Process.Start(start);
             _process.ErrorDataReceived += (s, e) => { lock (_serverLog) _serverLog.AppendLine(e.Data); };
             _process.BeginErrorReadLine();

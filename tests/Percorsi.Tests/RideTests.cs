@@ -119,42 +119,56 @@ namespace Percorsi.Tests
         }
 
         [Fact]
-        public void Send_RenewsExpiredToken_SendsQualifyingRoutes_KeepsRefusedOnesUnsent()
+        public void Send_RenewsExpiredToken_SendsQualifyingRoutes_KeepsRefusedOnesUnsent_ServerKeepsRidesAcrossRestarts()
         {
-            using var app = new AppSession(tokenLifetimeSeconds: 2);
-            app.SignIn();
-            var token = Token(app);
-            Thread.Sleep(2500);
-            app.OpenRoute("Valle Strona");
-            Assert.NotEqual(token, Token(app));
-            app.Do("tap QR CODE");
-            app.Do("tap Inizia percorso");
-            app.Do("tap Si");
-            app.Do("tap Fine percorso");
-            app.Do("tap Si");
-            app.Do("back");
-            app.Do("back");
-
-            var routes = app.CachedRoutes;
-            routes.Add(JObject.FromObject(new
+            string home;
+            using (var app = new AppSession(tokenLifetimeSeconds: 2))
             {
-                Path = new { IdPath = 99, Name = "Percorso ritirato", Checkpoints = new object[0], MinimumCheckPointsToAllowSending = 0 },
-                BeginTime = DateTime.Now.AddHours(-2),
-                EndTime = DateTime.Now.AddHours(-1),
-                Status = 2,
-                IsSent = false
-            }));
-            File.WriteAllText(Path.Combine(app.Personal, "MainData", "percorsi"), routes.ToString());
-            Thread.Sleep(2500);
-            app.Do("tap ico_2_invia.svg");
+                app.SignIn();
+                var token = Token(app);
+                Thread.Sleep(2500);
+                app.OpenRoute("Valle Strona");
+                Assert.NotEqual(token, Token(app));
+                app.Do("tap QR CODE");
+                app.Do("tap Inizia percorso");
+                app.Do("tap Si");
+                app.Do("tap Fine percorso");
+                app.Do("tap Si");
+                app.Do("back");
+                app.Do("back");
 
-            Assert.Contains("ride recorded: mario, route 3,", app.ServerLog);
-            Assert.DoesNotContain("route 1,", app.ServerLog);
-            Assert.True((bool)app.CachedRoute(3)["IsSent"]);
-            Assert.Equal(4, (int)app.CachedRoute(3)["Status"]);
-            Assert.False((bool)app.CachedRoute(99)["IsSent"]);
-            Assert.False((bool)app.CachedRoute(1)["IsSent"]);
-            Assert.Contains("(stato_percorso_bici_archiviato.svg) Valle Strona", app.Do("tap ic_directions_bike.svg"));
+                var routes = app.CachedRoutes;
+                routes.Add(JObject.FromObject(new
+                {
+                    Path = new { IdPath = 99, Name = "Percorso ritirato", Checkpoints = new object[0], MinimumCheckPointsToAllowSending = 0 },
+                    BeginTime = DateTime.Now.AddHours(-2),
+                    EndTime = DateTime.Now.AddHours(-1),
+                    Status = 2,
+                    IsSent = false
+                }));
+                File.WriteAllText(Path.Combine(app.Personal, "MainData", "percorsi"), routes.ToString());
+                Thread.Sleep(2500);
+                app.Do("tap ico_2_invia.svg");
+
+                Assert.Contains("ride recorded: mario, route 3,", app.ServerLog);
+                Assert.DoesNotContain("route 1,", app.ServerLog);
+                Assert.True((bool)app.CachedRoute(3)["IsSent"]);
+                Assert.Equal(4, (int)app.CachedRoute(3)["Status"]);
+                Assert.False((bool)app.CachedRoute(99)["IsSent"]);
+                Assert.False((bool)app.CachedRoute(1)["IsSent"]);
+                Assert.Contains("(stato_percorso_bici_archiviato.svg) Valle Strona", app.Do("tap ic_directions_bike.svg"));
+                home = app.Home;
+            }
+
+            using (var app = new AppSession(home))
+            {
+                app.Do("tap ic_person.svg");
+                app.Do("tap Esci");
+                app.Do("tap Si");
+                app.SignIn();
+                app.Do("tap ico_2_ricevi.svg");
+                Assert.Contains("(stato_percorso_bici_archiviato.svg) Valle Strona", app.Do("tap ic_directions_bike.svg"));
+            }
         }
 
         static string Token(AppSession app) => (string)JObject.Parse((string)JObject.Parse(app.SettingsText)["servicetoken_key"])["Token"];
