@@ -97,8 +97,12 @@ namespace Percorsi
                         }
 
                     }
+                    // raggiunto il numero minimo di checkpoints la corsa si può inviare, come nel gestore dal vivo
+                    if (doing.EndTime == DateTime.MinValue && doing.Path.MinimumCheckPointsToAllowSending <= doing.UserCheckpoints.Count)
+                        doing.Status = UserPathStateMachineEnum.IsPartiallyCompleted;
 
                     await _cacheProvider.PathsCache(_servicePercorsi.Paths);
+                    MessagingCenter.Send<MessageBroadcaster, UserPath>(MessageBroadcaster.Instance, MessageKeys.Message_PathChangedState, doing);
                 }
                 // The buffer is emptied even when no path is in progress, so checkpoints that
                 // arrive with no active path are dropped rather than kept for later.

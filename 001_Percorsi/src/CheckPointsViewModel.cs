@@ -43,10 +43,13 @@ namespace Percorsi
                 OnPropertyChanged(nameof(UserPath));
                 // aggiornare items
                 var items = new List<CheckPointViewModel>();
-                // With no route or no checkpoints the method returns here, so Items, the selection
-                // and the buttons keep the state of the previous route.
+                // With no route or no checkpoints the list is emptied, the selection cleared and the
+                // buttons refreshed before returning, so nothing of the previous route stays.
                 if (_userPath == null || _userPath.Path == null || _userPath.Path.Checkpoints == null)
                 {
+                    Items = items;
+                    SelectedCheckPoint = null;
+                    RefreshUI();
                     return;
                 }
                 foreach (var checkpoint in _userPath.Path.Checkpoints)
@@ -219,7 +222,7 @@ namespace Percorsi
                 // IsStartVisible and CanExecute.
                 _userPath.BeginTime = DateTime.MinValue;
                 // All progress is discarded, so every checkpoint shows as pending again.
-                _userPath.UserCheckpoints.Clear();
+                _userPath.UserCheckpoints?.Clear();
                 _userPath.Status = UserPathStateMachineEnum.IsNew;
                 RefreshUI();
                 //salva cache e invia al Tracker

@@ -41,7 +41,7 @@ namespace Percorsi
             webClient.Credentials = new NetworkCredential("<ftp-user>", "<ftp-password>");
             try
             {
-                byte[] image = webClient.DownloadData(path1);
+                byte[] image = await webClient.DownloadDataTaskAsync(path1);
                 string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), _imageFolderName);
                 if (!System.IO.Directory.Exists(path))
                 {
@@ -56,7 +56,11 @@ namespace Percorsi
             }
             catch (Exception)
             {
-
+                return false;
+            }
+            finally
+            {
+                webClient.Dispose();
             }
 
             return true;

@@ -210,6 +210,8 @@ namespace Percorsi
 
 			DisposeProgress();
 			IsBusy = false;
+			if (errorOccurred)
+				MessagingCenter.Send<MessageBroadcaster, string>(MessageBroadcaster.Instance, MessageKeys.Message_Error, "Alcuni percorsi non sono stati inviati.\r\nRiprovare più tardi.");
 		}
 
 		private async void DataReceive()
@@ -296,7 +298,7 @@ namespace Percorsi
 								{
 									item.Radius = 2 * item.Radius;
 								}
-								new_paths.Add(new UserPath { Path = path, Status = path.OriginalState });
+								new_paths.Add(new UserPath { Path = path, Status = path.OriginalState, IsSent = path.OriginalState == UserPathStateMachineEnum.IsSent });
 							}
 							else
 							{

@@ -16,6 +16,8 @@ namespace Percorsi
         void OpenAppSettings();
 
         void OpenLocationSettings();
+
+        void CloseApp();
     }
 
     /// <summary>

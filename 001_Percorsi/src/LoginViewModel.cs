@@ -72,7 +72,7 @@ namespace Percorsi
 
 		private void Esci()
 		{
-		    Thread.CurrentThread.Abort();
+		    DeviceService.CloseApp();
 		}
 
 		private void Continua()

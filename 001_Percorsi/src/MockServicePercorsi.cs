@@ -750,7 +750,7 @@ namespace Percorsi
         public async Task<ServiceToken> UserLogin(string UserName, string Password)
         {
             return new ServiceToken
-            { Token = new System.Guid().ToString(), Expires = 30, LastUpdated = System.DateTime.Now };
+            { Token = System.Guid.NewGuid().ToString(), Expires = 30, LastUpdated = System.DateTime.Now };
         }
 
         /// <summary>
@@ -768,7 +768,7 @@ namespace Percorsi
         public async Task<ServiceToken> TokenRefresh()
         {
             return new ServiceToken
-            { Token = new System.Guid().ToString(), Expires = 30, LastUpdated = System.DateTime.Now };
+            { Token = System.Guid.NewGuid().ToString(), Expires = 30, LastUpdated = System.DateTime.Now };
         }
     }
 }

@@ -38,6 +38,8 @@ namespace Percorsi
                 // DateTime.MinValue in BeginTime or EndTime means "not set". The visibility
                 // getters derive the whole state from these two values.
                 _userPath.BeginTime = DateTime.Now;
+                // A path started again after it was finished loses its old end time.
+                _userPath.EndTime = DateTime.MinValue;
                 // The UI refreshes before the cache write, so the buttons update without waiting
                 // for it.
                 RefreshUI();

@@ -242,6 +242,7 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         public void RequestPermissions(string[] permissions, int requestCode) => StandinDevice.Current.RequestPermissions(this, permissions, requestCode);
+        public void FinishAffinity() => StandinDevice.Current.Finish(this);
 
         internal void PerformCreate() => OnCreate(null);
         internal void PerformStart() => OnStart();

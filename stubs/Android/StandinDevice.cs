@@ -96,6 +96,14 @@ namespace Android
 
         internal void Quit() => _ended = true;
 
+        /// <summary>The app's last activity finishes: it pauses and stops, and the app ends.</summary>
+        internal void Finish(Activity activity)
+        {
+            activity.PerformPause();
+            activity.PerformStop();
+            Quit();
+        }
+
         void RunAction(Action action)
         {
             try

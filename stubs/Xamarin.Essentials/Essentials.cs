@@ -24,7 +24,7 @@ namespace Xamarin.Essentials
         static readonly Dictionary<int, TaskCompletionSource<PermissionStatus>> Requests = new Dictionary<int, TaskCompletionSource<PermissionStatus>>();
         static int _nextRequestCode = 1000;
 
-        internal static Activity CurrentActivity { get; private set; }
+        public static Activity CurrentActivity { get; private set; }
 
         public static void Init(Activity activity, Bundle bundle)
         {

@@ -49,7 +49,7 @@ namespace Percorsi.Tests
             }
             using (var app = new AppSession())
             {
-                app.Do("tap Esci");
+                Assert.DoesNotContain("the app stopped", app.Do("tap Esci"));
                 Assert.True(app.Ended);
             }
         }

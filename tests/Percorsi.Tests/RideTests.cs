@@ -60,7 +60,7 @@ namespace Percorsi.Tests
         }
 
         [Fact]
-        public void Monitoring_RecordsCheckpointsFromTheStart_FinishOnlyAfterTwo_StopsWhenAllAreDone()
+        public void Monitoring_RecordsCheckpointsFromTheStart_EachOnce_FinishOnlyAfterTwo_StopsWhenAllAreDone()
         {
             using var app = RideStarted();
 
@@ -73,6 +73,7 @@ namespace Percorsi.Tests
             Assert.Contains("(cp_da_fare.svg) Omegna Lungolago", app.Do(Finish));
             Assert.Contains("Pettenasco è stato raggiunto", app.Do(Pettenasco));
             Assert.Contains("Omegna Lungolago è stato raggiunto", app.Do(Finish));
+            Assert.Contains("Omegna Lungolago è stato raggiunto", app.Do(Pettenasco));
 
             var done = app.Do(Orta);
 
@@ -99,6 +100,7 @@ namespace Percorsi.Tests
                 var resumed = app.Do("resume");
 
                 Assert.Equal(4, resumed.Split('\n').Count(l => l.StartsWith("- (cp_fatto.svg)")));
+                Assert.Contains("== Giro del Lago d'Orta (fatto, da inviare) ==", resumed);
                 Assert.DoesNotContain("(service running)", resumed);
                 var route = app.CachedRoute(1);
                 Assert.Equal(2, (int)route["Status"]);
@@ -109,12 +111,17 @@ namespace Percorsi.Tests
                 app.StartRide();
                 app.Do("sleep");
                 app.Do("gps 45.8840 8.5330");
+                app.Do("gps 45.8640 8.5100");
+                app.Do("resume");
+                Assert.Equal(3, (int)app.CachedRoute(2)["Status"]);
+                app.Do("sleep");
+                app.Do("gps 45.8810 8.4530");
                 home = app.Home;
             }
             using (var app = new AppSession(home))
             {
                 app.OpenRoute("Salita al Mottarone", receive: false);
-                Assert.Contains("(cp_fatto.svg) Stresa Lido", app.Do("tap Checkpts."));
+                Assert.Contains("(cp_fatto.svg) Vetta Mottarone", app.Do("tap Checkpts."));
             }
         }
 
@@ -148,7 +155,8 @@ namespace Percorsi.Tests
                 }));
                 File.WriteAllText(Path.Combine(app.Personal, "MainData", "percorsi"), routes.ToString());
                 Thread.Sleep(2500);
-                app.Do("tap ico_2_invia.svg");
+                Assert.Contains("Alcuni percorsi non sono stati inviati.", app.Do("tap ico_2_invia.svg"));
+                app.Do("tap Ok");
 
                 Assert.Contains("ride recorded: mario, route 3,", app.ServerLog);
                 Assert.DoesNotContain("route 1,", app.ServerLog);

@@ -99,7 +99,7 @@ namespace Percorsi.Tests
         }
 
         [Fact]
-        public void QrMode_StartCancelAndEndSetTheTimes_ScannedCodeShowsInAlert()
+        public void QrMode_StartCancelAndEndSetTheTimes_StartAgainClearsTheEnd_ScannedCodeShowsInAlert()
         {
             using var app = new AppSession();
             app.SignIn();
@@ -125,6 +125,10 @@ namespace Percorsi.Tests
             app.Do("tap Fine percorso");
             Assert.Contains("== Valle Strona (fatto, da inviare) ==", app.Do("tap Si"));
             Assert.NotEqual(DateTime.MinValue, (DateTime)app.CachedRoute(3)["EndTime"]);
+
+            app.Do("tap Inizia percorso");
+            Assert.Contains("== Valle Strona (avviato) ==", app.Do("tap Si"));
+            Assert.Equal(DateTime.MinValue, (DateTime)app.CachedRoute(3)["EndTime"]);
         }
 
         [Fact]
@@ -155,8 +159,7 @@ namespace Percorsi.Tests
             device.NextScreen();
             device.Do("tap Continua");
             device.Do("tap Entra");
-            device.Do("tap ico_2_ricevi.svg");
-            var route = DependencyService.Get<IServicePercorsi>().Paths.First(p => p.Path.Photos != null);
+            var route = new UserPath { Path = DependencyService.Get<IServicePercorsi>().PercorsiGet().Result.First(p => p.Photos != null) };
             var photo = route.Path.Photos[0];
             Directory.CreateDirectory(Path.Combine(home, "Documents", "ImageCache"));
             File.Copy(Path.Combine(AppSession.Root, "stubs/ftp/www.trailsapp.example/app/1_mappa.jpg"), Path.Combine(home, "Documents", "ImageCache", photo.FileName));

@@ -8,7 +8,8 @@ namespace Percorsi.Droid
 {
     /// <summary>
     /// IDevice on Android: version and build from the package, location state from the GPS
-    /// provider and the app's permissions, settings pages opened by intent.
+    /// provider and the app's permissions, settings pages opened by intent, the app closed by
+    /// finishing its activities.
     /// </summary>
     public class DeviceService : IDevice
     {
@@ -42,6 +43,11 @@ namespace Percorsi.Droid
         public void OpenLocationSettings()
         {
             OpenSettings(Android.Provider.Settings.ActionLocationSourceSettings);
+        }
+
+        public void CloseApp()
+        {
+            Xamarin.Essentials.Platform.CurrentActivity.FinishAffinity();
         }
 
         static void OpenSettings(string action)

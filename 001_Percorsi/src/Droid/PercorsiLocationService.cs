@@ -117,10 +117,10 @@ namespace Percorsi.Droid
                     else
                     {
                         // Le rilevazioni avvenute consecutivamente nello stesso checkpoint
-                        if (checkpoint.Id == start.Id)
+                        if (checkpoint.Id == start.Id || checkpoint.IsFired)
                         {
-                            // Skipping the start lets a position inside both the start and another
-                            // checkpoint reach that other checkpoint.
+                            // Skipping the start and the checkpoints already recorded lets a position
+                            // inside both one of them and another checkpoint reach that other checkpoint.
                             continue;
                         }
 
