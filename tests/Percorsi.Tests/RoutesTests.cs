@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Percorsi.Models.Common;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -147,7 +148,7 @@ namespace Percorsi.Tests
         }
 
         [Fact]
-        public void Photos_CollectionShowsTheCachedPhotos_TapOpensOne()
+        public async Task Photos_CollectionShowsTheCachedPhotos_TapOpensOne()
         {
             // FotoCollectionPage has no caller in the app: the test is the caller, on the app
             // started from MainActivity in this process on its mock data store.
@@ -159,7 +160,7 @@ namespace Percorsi.Tests
             device.NextScreen();
             device.Do("tap Continua");
             device.Do("tap Entra");
-            var route = new UserPath { Path = DependencyService.Get<IServicePercorsi>().PercorsiGet().Result.First(p => p.Photos != null) };
+            var route = new UserPath { Path = (await DependencyService.Get<IServicePercorsi>().PercorsiGet()).First(p => p.Photos != null) };
             var photo = route.Path.Photos[0];
             Directory.CreateDirectory(Path.Combine(home, "Documents", "ImageCache"));
             File.Copy(Path.Combine(AppSession.Root, "stubs/ftp/www.trailsapp.example/app/1_mappa.jpg"), Path.Combine(home, "Documents", "ImageCache", photo.FileName));
