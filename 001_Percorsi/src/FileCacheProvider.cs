@@ -41,7 +41,7 @@ namespace Percorsi
             webClient.Credentials = new NetworkCredential("<ftp-user>", "<ftp-password>");
             try
             {
-                byte[] image = await webClient.DownloadDataTaskAsync(path1);
+                byte[] image = await Task.Run(() => webClient.DownloadData(path1));
                 string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), _imageFolderName);
                 if (!System.IO.Directory.Exists(path))
                 {
