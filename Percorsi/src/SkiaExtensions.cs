@@ -2,7 +2,7 @@ using SkiaSharp;
 
 namespace Percorsi
 {
-    public static class SkialExtensions
+    public static class SkiaExtensions
     {
         public static float GetMidX(this SKRect rect)
         {
@@ -24,10 +24,10 @@ namespace Percorsi
 
             // A zero height gives an infinite or NaN aspect and so an unusable rectangle.
             var aspect = ret.Width / ret.Height;
-            var aspect1 = fullRect.Width / fullRect.Height;
+            var fullAspect = fullRect.Width / fullRect.Height;
 
             // A wider target than the image means height is the limit; otherwise width is.
-            if (aspect1 > aspect)
+            if (fullAspect > aspect)
             {
                 ret.Height = fullRect.Height;
                 ret.Width = ret.Height * aspect;
