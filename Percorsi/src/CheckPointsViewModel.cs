@@ -91,7 +91,6 @@ namespace Percorsi
             {
                 // The value is never stored, so the getter always returns null; the change
                 // notification is raised on the main thread only.
-                var newSelCheckPoint = value;
                 // aggiornamento triggerato
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -146,8 +145,8 @@ namespace Percorsi
                     }
                     else
                     {
-                        var bool1 = await DialogHelper.ShowAsync("Vuoi iniziare il percorso usando checkpoint?", "Conferma", App.Current.MainPage.Navigation);
-                        if (bool1)
+                        var confirmed = await DialogHelper.ShowAsync("Vuoi iniziare il percorso usando checkpoint?", "Conferma", App.Current.MainPage.Navigation);
+                        if (confirmed)
                         {
                             // BeginTime is set before RefreshUI, because IsStartVisible and
                             // IsCancelVisible read it.
@@ -215,8 +214,8 @@ namespace Percorsi
 
         private async void Cancel()
         {
-            var bool1 = await DialogHelper.ShowAsync("Vuoi annullare questo percorso?", "Conferma", App.Current.MainPage.Navigation);
-            if (bool1)
+            var confirmed = await DialogHelper.ShowAsync("Vuoi annullare questo percorso?", "Conferma", App.Current.MainPage.Navigation);
+            if (confirmed)
             {
                 // Resetting BeginTime to MinValue turns the route back to "not started" for
                 // IsStartVisible and CanExecute.

@@ -36,12 +36,11 @@ namespace Percorsi
             //Cancella la foto precedente
             //Salva l'immagine in formato stream
             WebClient webClient = new WebClient();
-            string ftp = Constants.FtpUrl;
-            string path1 = ftp + foto.FileName;
+            string url = Constants.FtpUrl + foto.FileName;
             webClient.Credentials = new NetworkCredential("<ftp-user>", "<ftp-password>");
             try
             {
-                byte[] image = await Task.Run(() => webClient.DownloadData(path1));
+                byte[] image = await Task.Run(() => webClient.DownloadData(url));
                 string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), _imageFolderName);
                 if (!System.IO.Directory.Exists(path))
                 {

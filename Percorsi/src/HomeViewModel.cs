@@ -283,8 +283,8 @@ namespace Percorsi
 					{
 						foreach (var path in paths)
 						{
-							var path2 = userPaths.FirstOrDefault(p => p.Path.IdPath == path.IdPath);
-							if (path2 == null)
+							var cachedPath = userPaths.FirstOrDefault(p => p.Path.IdPath == path.IdPath);
+							if (cachedPath == null)
 							{
 								foreach (var item in path.Checkpoints)
 								{
@@ -292,7 +292,7 @@ namespace Percorsi
 								}
 								new_paths.Add(new UserPath { Path = path, Status = path.OriginalState, IsSent = path.OriginalState == UserPathStateMachineEnum.IsSent });
 							}
-							else if (path2.Status == UserPathStateMachineEnum.IsNew)
+							else if (cachedPath.Status == UserPathStateMachineEnum.IsNew)
 							{
 								foreach (var item in path.Checkpoints)
 								{
@@ -304,7 +304,7 @@ namespace Percorsi
 							{
 								// A path already started or finished keeps its cached copy,
 								// progress included, and ignores the server version.
-								new_paths.Add(path2);
+								new_paths.Add(cachedPath);
 							}
 						}
 					}
