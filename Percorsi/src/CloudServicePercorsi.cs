@@ -36,14 +36,12 @@ namespace Percorsi
             {
                 var uri = new Uri(string.Format(Constants.RestUrl, "Paths"));
 
-                var jwtTok = Settings.ServiceToken.Token;
-                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", jwtTok);
+                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", jwtToken);
                 HttpResponseMessage response = await client.GetAsync(uri);
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
-                    var Pathss = JsonConvert.DeserializeObject<List<Models.Path>>(content);
-                    return Pathss;
+                    return JsonConvert.DeserializeObject<List<Models.Path>>(content);
                 }
                 else
                 {
@@ -52,7 +50,7 @@ namespace Percorsi
                     {
                         // The expired token is handed to the renewal, which stores the new one in
                         // Settings before returning true.
-                        if (await RefreshToken(jwtTok))
+                        if (await RefreshToken(jwtToken))
                         {
                             // Read the token again from Settings, because the local copy still
                             // holds the rejected one.
@@ -63,8 +61,7 @@ namespace Percorsi
                             if (response.IsSuccessStatusCode)
                             {
                                 var content = await response.Content.ReadAsStringAsync();
-                                var Pathss = JsonConvert.DeserializeObject<List<Models.Path>>(content);
-                                return Pathss;
+                                return JsonConvert.DeserializeObject<List<Models.Path>>(content);
                             }
                             else
                             {
@@ -154,8 +151,7 @@ namespace Percorsi
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
-                    var UserProfile = JsonConvert.DeserializeObject<UserProfile>(content);
-                    return UserProfile;
+                    return JsonConvert.DeserializeObject<UserProfile>(content);
 
                 }
                 else
@@ -172,8 +168,7 @@ namespace Percorsi
                             if (response.IsSuccessStatusCode)
                             {
                                 var content = await response.Content.ReadAsStringAsync();
-                                var Pathss = JsonConvert.DeserializeObject<UserProfile>(content);
-                                return Pathss;
+                                return JsonConvert.DeserializeObject<UserProfile>(content);
                             }
                             else
                             {
