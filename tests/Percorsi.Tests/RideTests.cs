@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using Percorsi.Models.Common;
 using Xunit;
 
 namespace Percorsi.Tests
@@ -41,7 +42,7 @@ namespace Percorsi.Tests
             Assert.Contains("== Giro del Lago d'Orta (avviato) ==", started);
             Assert.Contains("(service running) PercorsiLocationService", started);
             Assert.Contains("(notification) Giro del Lago d'Orta: Inizio percorso...", started);
-            Assert.Equal(1, (int)app.CachedRoute(1)["Status"]);
+            Assert.Equal((int)UserPathStateMachineEnum.IsInProgress, (int)app.CachedRoute(1)["Status"]);
             Assert.Contains("Giro del Lago d'Orta", app.SettingsText);
 
             app.Do("back");
@@ -90,9 +91,9 @@ namespace Percorsi.Tests
             {
                 app.Do(Start);
                 app.Do(Pettenasco);
-                Assert.Equal(1, (int)app.CachedRoute(1)["Status"]);
+                Assert.Equal((int)UserPathStateMachineEnum.IsInProgress, (int)app.CachedRoute(1)["Status"]);
                 app.Do(Orta);
-                Assert.Equal(3, (int)app.CachedRoute(1)["Status"]);
+                Assert.Equal((int)UserPathStateMachineEnum.IsPartiallyCompleted, (int)app.CachedRoute(1)["Status"]);
 
                 app.Do("sleep");
                 app.Do(Finish);
@@ -103,7 +104,7 @@ namespace Percorsi.Tests
                 Assert.Contains("== Giro del Lago d'Orta (fatto, da inviare) ==", resumed);
                 Assert.DoesNotContain("(service running)", resumed);
                 var route = app.CachedRoute(1);
-                Assert.Equal(2, (int)route["Status"]);
+                Assert.Equal((int)UserPathStateMachineEnum.IsCompleted, (int)route["Status"]);
                 Assert.Equal(route["UserCheckpoints"].Max(c => (DateTime)c["FiredAt"]), (DateTime)route["EndTime"]);
 
                 app.Do("back");
@@ -113,7 +114,7 @@ namespace Percorsi.Tests
                 app.Do("gps 45.8840 8.5330");
                 app.Do("gps 45.8640 8.5100");
                 app.Do("resume");
-                Assert.Equal(3, (int)app.CachedRoute(2)["Status"]);
+                Assert.Equal((int)UserPathStateMachineEnum.IsPartiallyCompleted, (int)app.CachedRoute(2)["Status"]);
                 app.Do("sleep");
                 app.Do("gps 45.8810 8.4530");
                 home = app.Home;
@@ -161,7 +162,7 @@ namespace Percorsi.Tests
                 Assert.Contains("ride recorded: mario, route 3,", app.ServerLog);
                 Assert.DoesNotContain("route 1,", app.ServerLog);
                 Assert.True((bool)app.CachedRoute(3)["IsSent"]);
-                Assert.Equal(4, (int)app.CachedRoute(3)["Status"]);
+                Assert.Equal((int)UserPathStateMachineEnum.IsSent, (int)app.CachedRoute(3)["Status"]);
                 Assert.False((bool)app.CachedRoute(99)["IsSent"]);
                 Assert.False((bool)app.CachedRoute(1)["IsSent"]);
                 Assert.Contains("(stato_percorso_bici_archiviato.svg) Valle Strona", app.Do("tap ic_directions_bike.svg"));
